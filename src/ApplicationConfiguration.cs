@@ -1,0 +1,15 @@
+using System.Windows.Forms;
+
+internal static class ApplicationConfiguration
+{
+    /// <summary>
+    /// Must run before any form is created, because text rendering defaults cannot change once a
+    /// window exists.
+    /// </summary>
+    public static void Initialize()
+    {
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        Application.SetHighDpiMode(HighDpiMode.SystemAware);
+    }
+}
