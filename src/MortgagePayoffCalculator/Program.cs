@@ -1,0 +1,14 @@
+using System;
+using System.Windows.Forms;
+
+namespace MortgagePayoffCalculator;
+
+internal static class Program
+{
+    [STAThread]
+    private static void Main()
+    {
+        ApplicationConfiguration.Initialize();
+        Application.Run(new MainForm());
+    }
+}
