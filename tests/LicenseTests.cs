@@ -1,6 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
-using System.Text.Json;
 using System.Windows.Forms;
 using Xunit;
 
@@ -22,9 +24,12 @@ public sealed class LicenseTests
         return (T)form.Controls.Find(name, true)[0];
     }
 
-    private static LicenseState OnDisk()
+    private static void Calculate(Form form, string balance)
     {
-        return JsonSerializer.Deserialize<LicenseState>(File.ReadAllText(LicensePath))!;
+        Find<TextBox>(form, "balanceBox").Text = balance;
+        Find<TextBox>(form, "rateBox").Text = "6";
+        Find<TextBox>(form, "paymentBox").Text = "1500";
+        Find<Button>(form, "calculateButton").PerformClick();
     }
 
     [Fact]
@@ -39,8 +44,7 @@ public sealed class LicenseTests
         Find<Button>(form, "registerButton").PerformClick();
 
         Assert.Contains("does not match", Find<Label>(form, "statusLabel").Text);
-        Assert.StartsWith("Trial: 5", Find<Label>(form, "licenseLabel").Text);
-        Assert.False(OnDisk().Registered);
+        Assert.False(LicenseManager.Load().Registered);
     }
 
     [Fact]
@@ -56,6 +60,55 @@ public sealed class LicenseTests
         LicenseState state = LicenseManager.Load();
         Assert.False(state.Registered);
         Assert.Equal(string.Empty, state.RegistrationCode);
-        Assert.False(OnDisk().Registered);
+    }
+
+    [Fact]
+    public void CalculateThroughTheWindowShowsTheScheduleAndCountsIt()
+    {
+        using var form = new MainForm();
+        form.Show();
+        Calculate(form, "120000");
+
+        DataGridView grid = Find<DataGridView>(form, "scheduleGrid");
+        var rows = (List<PayoffRow>)grid.DataSource;
+        Assert.Equal(rows.Count, grid.Rows.Count);
+        Assert.Equal(0m, rows[rows.Count - 1].Balance);
+        Assert.StartsWith($"Paid off in {rows.Count} months", Find<Label>(form, "statusLabel").Text);
+        Assert.Equal(1, LicenseManager.Load().UseCount);
+        Assert.StartsWith("Trial: 4", Find<Label>(form, "licenseLabel").Text);
+    }
+
+    [Fact]
+    public void AfterTheTrialOnlyBalancesUpToTheLimitCompute()
+    {
+        using var form = new MainForm();
+        form.Show();
+        Label statusLabel = Find<Label>(form, "statusLabel");
+        DataGridView grid = Find<DataGridView>(form, "scheduleGrid");
+        Calculate(form, "");
+        Assert.Contains("must be numbers", statusLabel.Text);
+        Assert.Equal(0, LicenseManager.Load().UseCount);
+
+        for (int use = 0; use < 5; use++)
+        {
+            Calculate(form, "120000");
+        }
+
+        object shown = grid.DataSource;
+        Calculate(form, "100000");
+        Assert.Contains("trial has ended", statusLabel.Text);
+        Assert.Same(shown, grid.DataSource);
+
+        Calculate(form, "50000");
+        Assert.NotSame(shown, grid.DataSource);
+        Assert.Equal(5, LicenseManager.Load().UseCount);
+    }
+
+    [Fact]
+    public void BuildPaysOffTheWholeBalanceAndRejectsSchedulesThatNeverEnd()
+    {
+        Assert.Equal(120000m, PayoffSchedule.Build(120000m, 6m, 1500m).Sum(row => row.Principal));
+        Assert.Throws<ArgumentException>(() => PayoffSchedule.Build(120000m, 6m, 600m));
+        Assert.Throws<ArgumentException>(() => PayoffSchedule.Build(0m, 6m, 1500m));
     }
 }

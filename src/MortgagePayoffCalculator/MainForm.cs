@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -6,24 +8,34 @@ namespace MortgagePayoffCalculator;
 
 public sealed class MainForm : Form
 {
+    private static readonly string TrialEnded = $"The trial has ended: balances above {LicenseManager.RestrictedBalance:N0} need registration.";
     private readonly LicenseState state = LicenseManager.Load();
     private readonly FlowLayoutPanel layout = new() { Dock = DockStyle.Fill, Padding = new Padding(8) };
     private readonly TextBox passcodeBox = new() { Name = "passcodeBox", Width = 160 };
     private readonly Label statusLabel = new() { Name = "statusLabel", AutoSize = true };
     private readonly Label licenseLabel = new() { Name = "licenseLabel", AutoSize = true };
+    private readonly TextBox balanceBox = new() { Name = "balanceBox" };
+    private readonly TextBox rateBox = new() { Name = "rateBox" };
+    private readonly TextBox paymentBox = new() { Name = "paymentBox" };
+    private readonly DataGridView scheduleGrid = new() { Name = "scheduleGrid", Size = new Size(540, 300), ReadOnly = true };
 
     public MainForm()
     {
         Text = "Mortgage Payoff Calculator";
-        ClientSize = new Size(560, 200);
+        ClientSize = new Size(560, 520);
         Controls.Add(layout);
 
-        AddRow(new Label { Text = "Installation ID", AutoSize = true }, new TextBox { Text = state.InstallationId, ReadOnly = true, Width = 200 });
+        AddRow(Caption("Installation ID"), new TextBox { Text = state.InstallationId, ReadOnly = true, Width = 200 });
         var registerButton = new Button { Name = "registerButton", Text = "Register", AutoSize = true };
         registerButton.Click += OnRegister;
-        AddRow(new Label { Text = "Passcode", AutoSize = true }, passcodeBox, registerButton);
+        AddRow(Caption("Passcode"), passcodeBox, registerButton);
         AddRow(licenseLabel);
+        var calculateButton = new Button { Name = "calculateButton", Text = "Calculate", AutoSize = true };
+        calculateButton.Click += OnCalculate;
+        AddRow(Caption("Balance"), balanceBox, Caption("Annual rate %"), rateBox);
+        AddRow(Caption("Monthly payment"), paymentBox, calculateButton);
         AddRow(statusLabel);
+        AddRow(scheduleGrid);
 
         // Regrouping as the user types keeps the passcode in the form that Register compares.
         passcodeBox.TextChanged += (sender, e) =>
@@ -36,6 +48,11 @@ public sealed class MainForm : Form
             }
         };
         ShowLicense();
+    }
+
+    private static Label Caption(string text)
+    {
+        return new Label { Text = text, AutoSize = true };
     }
 
     private void AddRow(params Control[] controls)
@@ -52,6 +69,39 @@ public sealed class MainForm : Form
         ShowLicense();
     }
 
+    private void OnCalculate(object? sender, EventArgs e)
+    {
+        if (!decimal.TryParse(balanceBox.Text, out decimal balance)
+            || !decimal.TryParse(rateBox.Text, out decimal rate)
+            || !decimal.TryParse(paymentBox.Text, out decimal payment))
+        {
+            statusLabel.Text = "Balance, annual rate and monthly payment must be numbers.";
+            return;
+        }
+
+        if (LicenseManager.IsRestricted(state) && balance > LicenseManager.RestrictedBalance)
+        {
+            statusLabel.Text = TrialEnded;
+            return;
+        }
+
+        List<PayoffRow> rows;
+        try
+        {
+            rows = PayoffSchedule.Build(balance, rate, payment);
+        }
+        catch (ArgumentException ex)
+        {
+            statusLabel.Text = ex.Message;
+            return;
+        }
+
+        scheduleGrid.DataSource = rows;
+        statusLabel.Text = $"Paid off in {rows.Count} months with {rows.Sum(row => row.Interest):N2} interest";
+        LicenseManager.RecordScheduleUse(state);
+        ShowLicense();
+    }
+
     private void ShowLicense()
     {
         if (state.Registered)
@@ -60,7 +110,7 @@ public sealed class MainForm : Form
         }
         else if (LicenseManager.IsRestricted(state))
         {
-            licenseLabel.Text = $"Trial ended: balances above {LicenseManager.RestrictedBalance:N0} need registration";
+            licenseLabel.Text = TrialEnded;
         }
         else
         {
