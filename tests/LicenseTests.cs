@@ -89,7 +89,7 @@ public sealed class LicenseTests
         Assert.Contains("must be numbers", statusLabel.Text);
         Assert.Equal(0, LicenseManager.Load().UseCount);
 
-        for (int use = 0; use < 5; use++)
+        for (int use = 0; use < LicenseManager.TrialUseLimit; use++)
         {
             Calculate(form, "120000");
         }
@@ -101,7 +101,7 @@ public sealed class LicenseTests
 
         Calculate(form, "50000");
         Assert.NotSame(shown, grid.DataSource);
-        Assert.Equal(5, LicenseManager.Load().UseCount);
+        Assert.Equal(LicenseManager.TrialUseLimit, LicenseManager.Load().UseCount);
     }
 
     [Fact]
